@@ -240,7 +240,7 @@ namespace TelsaNex
                             }
                         }
 
-                        worksheet.Columns().AdjustToContents(10,60);
+                        worksheet.Columns().AdjustToContents(10.0, 60.0);
 
                         // An existing workbook is deleted before saving. If it cannot be deleted,
                         // the error is shown, the program waits for input, and it returns without
