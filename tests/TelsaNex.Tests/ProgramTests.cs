@@ -83,7 +83,7 @@ namespace TelsaNex.Tests
             }, File.ReadAllLines(PathOf("out.txt")));
         }
 
-        // A header and eleven data rows, so the column widths are measured.
+        // A header and eleven data rows, the typed cases among the first three.
         void WriteExportData()
         {
             string[] lines = { "3", "Name", "Code", "Amount",
