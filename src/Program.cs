@@ -204,7 +204,7 @@ namespace TelsaNex
                                 {
                                     // Freezing keeps the header row in view. The header is also
                                     // bolded and shaded across columns A to the last used letter.
-                                    worksheet.SheetView.Freeze(1, colMaxCnt);
+                                    worksheet.SheetView.FreezeRows(1);
                                     worksheet.Range("A1:" + columns[colMaxCnt - 1] + "1").Style.Font.SetBold().Fill.SetBackgroundColor(XLColor.LightGreen).Alignment.SetHorizontal(XLAlignmentHorizontalValues.Center);
                                 }
 

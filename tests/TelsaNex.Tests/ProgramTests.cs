@@ -112,6 +112,7 @@ namespace TelsaNex.Tests
                 Assert.Equal("Sheet1", ws.Name);
                 Assert.True(ws.RightToLeft);
                 Assert.Equal(1, ws.SheetView.SplitRow);
+                Assert.Equal(0, ws.SheetView.SplitColumn);
                 Assert.Equal(new[] { "Name", "Code", "Amount" }, new[] { "A1", "B1", "C1" }.Select(a => ws.Cell(a).GetString()));
                 Assert.True(ws.Cell("C1").Style.Font.Bold);
                 Assert.Equal(XLAlignmentHorizontalValues.Center, ws.Cell("A1").Style.Alignment.Horizontal);
