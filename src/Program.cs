@@ -202,10 +202,14 @@ namespace TelsaNex
                                 }
                                 if (operationTypeName != "exportnoheader")
                                 {
-                                    // Freezing keeps the header row in view. The header is also
-                                    // bolded and shaded across columns A to the last used letter.
+                                    // Freezing keeps the header row in view. A header, when there
+                                    // is one, is also bolded and shaded across columns A to the
+                                    // last used letter.
                                     worksheet.SheetView.FreezeRows(1);
-                                    worksheet.Range("A1:" + columns[colMaxCnt - 1] + "1").Style.Font.SetBold().Fill.SetBackgroundColor(XLColor.LightGreen).Alignment.SetHorizontal(XLAlignmentHorizontalValues.Center);
+                                    if (colMaxCnt > 0)
+                                    {
+                                        worksheet.Range("A1:" + columns[colMaxCnt - 1] + "1").Style.Font.SetBold().Fill.SetBackgroundColor(XLColor.LightGreen).Alignment.SetHorizontal(XLAlignmentHorizontalValues.Center);
+                                    }
                                 }
 
                                 mystr = tr.ReadLine();

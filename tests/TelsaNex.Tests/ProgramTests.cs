@@ -126,6 +126,11 @@ namespace TelsaNex.Tests
                 Assert.Equal("Row 7", ws.Cell("A12").GetString());
                 Assert.InRange(ws.Column(1).Width, 10, 60);
             }
+
+            // A header count of zero, as load writes for an empty sheet, still gives a workbook.
+            File.WriteAllLines(PathOf("empty.txt"), new[] { "0" });
+            Run("export", PathOf("empty.xlsx"), PathOf("empty.txt"));
+            Assert.True(File.Exists(PathOf("empty.xlsx")));
         }
 
         [Fact]
