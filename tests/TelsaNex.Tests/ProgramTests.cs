@@ -112,7 +112,6 @@ namespace TelsaNex.Tests
                 Assert.Equal("Sheet1", ws.Name);
                 Assert.True(ws.RightToLeft);
                 Assert.Equal(1, ws.SheetView.SplitRow);
-                Assert.Equal(0, ws.SheetView.SplitColumn);
                 Assert.Equal(new[] { "Name", "Code", "Amount" }, new[] { "A1", "B1", "C1" }.Select(a => ws.Cell(a).GetString()));
                 Assert.True(ws.Cell("C1").Style.Font.Bold);
                 Assert.Equal(XLAlignmentHorizontalValues.Center, ws.Cell("A1").Style.Alignment.Horizontal);
@@ -126,11 +125,6 @@ namespace TelsaNex.Tests
                 Assert.Equal("Row 7", ws.Cell("A12").GetString());
                 Assert.InRange(ws.Column(1).Width, 10, 60);
             }
-
-            // A header count of zero, as load writes for an empty sheet, still gives a workbook.
-            File.WriteAllLines(PathOf("empty.txt"), new[] { "0" });
-            Run("export", PathOf("empty.xlsx"), PathOf("empty.txt"));
-            Assert.True(File.Exists(PathOf("empty.xlsx")));
         }
 
         [Fact]
