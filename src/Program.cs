@@ -47,8 +47,8 @@ namespace TelsaNex
                 {
                     Console.ReadLine();
                 }
-                string outputFilelName = args[2];
-                Console.WriteLine(outputFilelName);
+                string outputFileName = args[2];
+                Console.WriteLine(outputFileName);
                 if (DebugMode)
                 {
                     Console.ReadLine();
@@ -56,7 +56,7 @@ namespace TelsaNex
                 switch (operationTypeName)
                 {
                     case "sheetnames":
-                        using (TextWriter tw = new StreamWriter(outputFilelName))
+                        using (TextWriter tw = new StreamWriter(outputFileName))
                         {
                             IXLWorksheet[] worksheets = new XLWorkbook(excelFileName).Worksheets.ToArray();
                             for (int i = 0; i < worksheets.Length; i++)
@@ -103,7 +103,7 @@ namespace TelsaNex
                             }
                         }
 
-                        using (TextWriter tw = new StreamWriter(outputFilelName))
+                        using (TextWriter tw = new StreamWriter(outputFileName))
                         {
                             // The sheet index is zero-based over the workbook's sheets, in order.
                             IXLWorksheet worksheet1 = new XLWorkbook(excelFileName).Worksheets.ToArray()[sheetIndex];
@@ -180,7 +180,7 @@ namespace TelsaNex
 
                         // In export mode the arguments swap roles. The third argument is the text
                         // file to read, and the second is the workbook to write.
-                        string excelExportDataFileName = outputFilelName;
+                        string excelExportDataFileName = outputFileName;
                         int colMaxCnt = 0;
                         int rowCnt = 0;
 
