@@ -35,19 +35,19 @@ namespace TelsaNex
                     }
                     return;
                 }
-                string operationTypeName = args[0];
+                string operationTypeName = args[ARG_OPERATIONTYPENAME];
                 Console.WriteLine(operationTypeName);
                 if (DebugMode)
                 {
                     Console.ReadLine();
                 }
-                string excelFileName = args[1];
+                string excelFileName = args[ARG_EXCELFILENAME];
                 Console.WriteLine(excelFileName);
                 if (DebugMode)
                 {
                     Console.ReadLine();
                 }
-                string outputFileName = args[2];
+                string outputFileName = args[ARG_OUTPUTFILENAME];
                 Console.WriteLine(outputFileName);
                 if (DebugMode)
                 {
@@ -72,7 +72,7 @@ namespace TelsaNex
                         }
                         break;
                     case "load":
-                        int sheetIndex = int.Parse(args[3]);
+                        int sheetIndex = int.Parse(args[ARG_SHEETNUMBER]);
 
                         Console.WriteLine(sheetIndex.ToString());
                         if (DebugMode)
@@ -86,7 +86,7 @@ namespace TelsaNex
                         // that filter off.
                         if (args.Length >= 5)
                         {
-                            skipRows = int.Parse(args[4]);
+                            skipRows = int.Parse(args[ARG_SKIPROWS]);
                             Console.WriteLine("skipRows: " + skipRows.ToString());
                             if (DebugMode)
                             {
@@ -94,7 +94,7 @@ namespace TelsaNex
                             }
                             if (args.Length >= 6)
                             {
-                                rowLimit = int.Parse(args[5]);
+                                rowLimit = int.Parse(args[ARG_ROWLIMIT]);
                                 Console.WriteLine("rowLimit: " + rowLimit.ToString());
                                 if (DebugMode)
                                 {
