@@ -115,9 +115,9 @@ namespace TelsaNex
                             // per row. This is the same shape the export branch reads back.
                             tw.WriteLine( colCnt.ToString() );
 
-                            foreach (IXLColumn rw in worksheet1.Columns())
+                            foreach (IXLColumn col in worksheet1.Columns())
                             {
-                                tw.WriteLine(rw.ToString());
+                                tw.WriteLine(col.ToString());
                             }
 
                             int rowIndex = -1;
