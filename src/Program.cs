@@ -196,8 +196,7 @@ namespace TelsaNex
                                 for (int colIndex = 0; colIndex < colMaxCnt; colIndex++)
                                 {
                                     mystr = tr.ReadLine();
-                                    var colName = ColumnIndexToColumnHeader(colIndex);
-                                    columns.Add(colName);
+                                    columns.Add(ColumnIndexToColumnHeader(colIndex));
                                     worksheet.Cell(columns[colIndex] + "1").SetValue(mystr).SetDataType(XLDataType.Text);
                                 }
                                 if (operationTypeName != "exportnoheader")
@@ -231,12 +230,11 @@ namespace TelsaNex
                                         // Data rows start at sheet row 2 because row 1 holds the
                                         // header, so the third record lands in row 4.
                                         var celAddress = columns[cIndx] + (rowCnt + 2).ToString();
-                                        double j;
                                         // A value is stored as a number only if it parses as a
                                         // double and has no leading zero. "0" and "42" become
                                         // numbers, while "007" and "0.5" stay text, which keeps
                                         // codes with leading zeros intact.
-                                        worksheet.Cell(celAddress).SetValue(mystr).SetDataType((!mystr.StartsWith("0") || mystr.Length == 1) && double.TryParse(mystr, out j) ? XLDataType.Number : XLDataType.Text);
+                                        worksheet.Cell(celAddress).SetValue(mystr).SetDataType((!mystr.StartsWith("0") || mystr.Length == 1) && double.TryParse(mystr, out _) ? XLDataType.Number : XLDataType.Text);
                                     }
                                     rowCnt++;
                                     mystr = tr.ReadLine();
